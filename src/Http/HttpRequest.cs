@@ -49,7 +49,7 @@ namespace Core.Http
                 Uri = uri;
                 // When request is null on a non-GET method, Query stays null.
                 if (request != null)
-                    Query = createQuery != null ? createQuery(request) : UriQueryBuilder.Build(request, prependQuestionMark: true);
+                    Query = createQuery != null ? createQuery(request) : UriQueryBuilder.Build(request, prependQuestionMark: false);
             }
 
             // A null mediaType falls back to form encoding, so content always gets a ContentType.

@@ -65,6 +65,246 @@ namespace Core.Utils.TasksGraph
     }
 
     /// <summary>
+    /// Fluent builder for a node with no parents yet, as TasksGraphBuilder.Node returns it.
+    /// </summary>
+    public struct TaskNodeBuilder
+    {
+        readonly TaskNodeData _nodeData;
+
+        public TaskNodeBuilder(TaskNodeData nodeData)
+        {
+            this = default;
+            _nodeData = nodeData;
+        }
+
+        public TaskNodeBuilder Identity(string identity)
+        {
+            _nodeData.Identity = identity;
+            return this;
+        }
+
+        public TaskNodeBuilder<TDependence1> DependsOn<TDependence1>(string identity = null)
+        {
+            _nodeData.AddResultParent(identity ?? typeof(TDependence1).FullName);
+            return new TaskNodeBuilder<TDependence1>(_nodeData);
+        }
+
+        public TaskNodeBuilder DependsOn(string identity)
+        {
+            _nodeData.AddSimpleParent(identity);
+            return this;
+        }
+
+        public TaskNodeBuilder<TDependence1> DependsOn<TDependence1>(
+            Func<Task<TDependence1>, Task<TDependence1>> resultHandling)
+        {
+            Func<Task, Task<object>> func = async (parentTask) => await resultHandling((Task<TDependence1>)parentTask);
+
+            _nodeData.AddResultParent(new DependencyIdentity(typeof(TDependence1).FullName, func));
+            return new TaskNodeBuilder<TDependence1>(_nodeData);
+        }
+
+        public void Result<TResult>(Func<Task<TResult>> resultTask)
+        {
+            if (_nodeData.Identity == null)
+                _nodeData.Identity = typeof(TResult).FullName;
+
+            var node = new TaskNode<TResult>(
+                objects => resultTask(), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result<TResult>(Func<TResult> result)
+        {
+            if (_nodeData.Identity == null)
+                _nodeData.Identity = typeof(TResult).FullName;
+
+            var node = new TaskNode<TResult>(
+                objects => result(), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result(Func<Task> task)
+        {
+            var node = new TaskNode(
+                objects => task(), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result(Action action)
+        {
+            var node = new TaskNode(
+                objects => action(), _nodeData);
+            AddResult(node);
+        }
+
+        void AddResult(TaskNode node)
+        {
+            _nodeData.GraphBuilder.Add(node);
+        }
+    }
+
+    /// <summary>
+    /// Fluent builder for a node that takes one parent result.
+    /// </summary>
+    public struct TaskNodeBuilder<TDependence1>
+    {
+        readonly TaskNodeData _nodeData;
+
+        public TaskNodeBuilder(TaskNodeData nodeData)
+        {
+            this = default;
+            _nodeData = nodeData;
+        }
+
+        public TaskNodeBuilder<TDependence1> Identity(string identity)
+        {
+            _nodeData.Identity = identity;
+            return this;
+        }
+
+        public TaskNodeBuilder<TDependence1, TDependence2> DependsOn<TDependence2>(string identity = null)
+        {
+            _nodeData.AddResultParent(identity ?? typeof(TDependence2).FullName);
+            return new TaskNodeBuilder<TDependence1, TDependence2>(_nodeData);
+        }
+
+        public TaskNodeBuilder<TDependence1> DependsOn(string identity)
+        {
+            _nodeData.AddSimpleParent(identity);
+            return this;
+        }
+
+        public TaskNodeBuilder<TDependence1, TDependence2> DependsOn<TDependence2>(
+            Func<Task<TDependence2>, Task<TDependence2>> resultHandling)
+        {
+            Func<Task, Task<object>> func = async (parentTask) => await resultHandling((Task<TDependence2>)parentTask);
+
+            _nodeData.AddResultParent(new DependencyIdentity(typeof(TDependence2).FullName, func));
+            return new TaskNodeBuilder<TDependence1, TDependence2>(_nodeData);
+        }
+
+        public void Result<TResult>(Func<TDependence1, Task<TResult>> resultTask)
+        {
+            if (_nodeData.Identity == null)
+                _nodeData.Identity = typeof(TResult).FullName;
+
+            var node = new TaskNode<TResult>(
+                objects => resultTask((TDependence1)objects[0]), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result<TResult>(Func<TDependence1, TResult> result)
+        {
+            if (_nodeData.Identity == null)
+                _nodeData.Identity = typeof(TResult).FullName;
+
+            var node = new TaskNode<TResult>(
+                objects => result((TDependence1)objects[0]), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result(Func<TDependence1, Task> task)
+        {
+            var node = new TaskNode(
+                objects => task((TDependence1)objects[0]), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result(Action<TDependence1> action)
+        {
+            var node = new TaskNode(
+                objects => action((TDependence1)objects[0]), _nodeData);
+            AddResult(node);
+        }
+
+        void AddResult(TaskNode node)
+        {
+            _nodeData.GraphBuilder.Add(node);
+        }
+    }
+
+    /// <summary>
+    /// Fluent builder for a node that takes two parent results.
+    /// </summary>
+    public struct TaskNodeBuilder<TDependence1, TDependence2>
+    {
+        readonly TaskNodeData _nodeData;
+
+        public TaskNodeBuilder(TaskNodeData nodeData)
+        {
+            this = default;
+            _nodeData = nodeData;
+        }
+
+        public TaskNodeBuilder<TDependence1, TDependence2> Identity(string identity)
+        {
+            _nodeData.Identity = identity;
+            return this;
+        }
+
+        public TaskNodeBuilder<TDependence1, TDependence2, TDependence3> DependsOn<TDependence3>(string identity = null)
+        {
+            _nodeData.AddResultParent(identity ?? typeof(TDependence3).FullName);
+            return new TaskNodeBuilder<TDependence1, TDependence2, TDependence3>(_nodeData);
+        }
+
+        public TaskNodeBuilder<TDependence1, TDependence2> DependsOn(string identity)
+        {
+            _nodeData.AddSimpleParent(identity);
+            return this;
+        }
+
+        public TaskNodeBuilder<TDependence1, TDependence2, TDependence3> DependsOn<TDependence3>(
+            Func<Task<TDependence3>, Task<TDependence3>> resultHandling)
+        {
+            Func<Task, Task<object>> func = async (parentTask) => await resultHandling((Task<TDependence3>)parentTask);
+
+            _nodeData.AddResultParent(new DependencyIdentity(typeof(TDependence3).FullName, func));
+            return new TaskNodeBuilder<TDependence1, TDependence2, TDependence3>(_nodeData);
+        }
+
+        public void Result<TResult>(Func<TDependence1, TDependence2, Task<TResult>> resultTask)
+        {
+            if (_nodeData.Identity == null)
+                _nodeData.Identity = typeof(TResult).FullName;
+
+            var node = new TaskNode<TResult>(
+                objects => resultTask((TDependence1)objects[0], (TDependence2)objects[1]), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result<TResult>(Func<TDependence1, TDependence2, TResult> result)
+        {
+            if (_nodeData.Identity == null)
+                _nodeData.Identity = typeof(TResult).FullName;
+
+            var node = new TaskNode<TResult>(
+                objects => result((TDependence1)objects[0], (TDependence2)objects[1]), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result(Func<TDependence1, TDependence2, Task> task)
+        {
+            var node = new TaskNode(
+                objects => task((TDependence1)objects[0], (TDependence2)objects[1]), _nodeData);
+            AddResult(node);
+        }
+
+        public void Result(Action<TDependence1, TDependence2> action)
+        {
+            var node = new TaskNode(
+                objects => action((TDependence1)objects[0], (TDependence2)objects[1]), _nodeData);
+            AddResult(node);
+        }
+
+        void AddResult(TaskNode node)
+        {
+            _nodeData.GraphBuilder.Add(node);
+        }
+    }
+
+    /// <summary>
     /// Fluent builder for a node that takes three parent results. Copies of this struct share one
     /// TaskNodeData, so every chained call edits the same node.
     /// </summary>
