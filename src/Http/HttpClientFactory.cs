@@ -11,7 +11,7 @@ namespace Core.Http
     /// </summary>
     public class HttpClientFactory : IDisposable
     {
-        static readonly Logger Log = LogManager.Default.GetLogger($"{nameof(HttpClientFactory)}");
+        static readonly Logger Log = LogManager.Default.GetLogger(nameof(HttpClientFactory));
 
         readonly IProxyConfigurator _proxyConfigurator;
         readonly IHttpMessageHandlerFactory _handlerFactory;

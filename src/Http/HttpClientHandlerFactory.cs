@@ -15,7 +15,7 @@ namespace Core.Http
         /// </summary>
         public bool IsProxySupported => true;
 
-        static readonly Logger Log = LogManager.Default.GetLogger($"{nameof(HttpClientHandlerFactory)}");
+        static readonly Logger Log = LogManager.Default.GetLogger(nameof(HttpClientHandlerFactory));
 
         public event Action<string> HandlerTypeChanged = (a) => { };
 

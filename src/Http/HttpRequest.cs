@@ -67,11 +67,10 @@ namespace Core.Http
                 return null;
 
             // The charset is set to utf-8 whatever media type was given.
-            var content = new ByteArrayContent(HttpUtil.GetRequestBytes(Query))
+            return new ByteArrayContent(HttpUtil.GetRequestBytes(Query))
             {
                 Headers = { ContentType = new MediaTypeHeaderValue(_mediaType) { CharSet = "utf-8" } }
             };
-            return content;
         }
     }
 }

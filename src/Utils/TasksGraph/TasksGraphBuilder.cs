@@ -21,9 +21,7 @@ namespace Core.Utils.TasksGraph
 
         public TaskNodeBuilder Node(string name)
         {
-            var nodeData = new TaskNodeData(this, name);
-            var builder = new TaskNodeBuilder(nodeData);
-            return builder;
+            return new TaskNodeBuilder(new TaskNodeData(this, name));
         }
 
         public TasksGraphBuilder Add(TaskNode node)
