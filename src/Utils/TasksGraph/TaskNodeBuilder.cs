@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Core.Utils.TasksGraph
@@ -17,12 +18,12 @@ namespace Core.Utils.TasksGraph
         /// Entries are appended in DependsOn call order. This matches the order in which the
         /// builder's type parameters grow and the positions the Result lambdas cast from.
         /// </summary>
-        public System.Collections.Generic.List<DependencyIdentity> ResultParents { get; private set; }
+        public List<DependencyIdentity> ResultParents { get; private set; }
         /// <summary>
         /// Simple parents are identity strings only. They add no type parameter and pass no value
         /// to the node.
         /// </summary>
-        public System.Collections.Generic.List<string> SimpleParents { get; private set; }
+        public List<string> SimpleParents { get; private set; }
 
         public TaskNodeData(TasksGraphBuilder graphBuilder, string name)
         {
@@ -42,7 +43,7 @@ namespace Core.Utils.TasksGraph
         /// </summary>
         public void AddResultParents(Type[] types)
         {
-            if (ResultParents == null) ResultParents = new System.Collections.Generic.List<DependencyIdentity>(types.Length);
+            if (ResultParents == null) ResultParents = new List<DependencyIdentity>(types.Length);
             foreach (var type in types)
             {
                 ResultParents.Add(new DependencyIdentity(type.FullName));
@@ -53,13 +54,13 @@ namespace Core.Utils.TasksGraph
 
         public void AddResultParent(DependencyIdentity dependencyIdentity)
         {
-            if (ResultParents == null) ResultParents = new System.Collections.Generic.List<DependencyIdentity>();
+            if (ResultParents == null) ResultParents = new List<DependencyIdentity>();
             ResultParents.Add(dependencyIdentity);
         }
 
         public void AddSimpleParent(string id)
         {
-            if (SimpleParents == null) SimpleParents = new System.Collections.Generic.List<string>();
+            if (SimpleParents == null) SimpleParents = new List<string>();
             SimpleParents.Add(id);
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -6,9 +7,9 @@ namespace Core.Utils.TasksGraph
 {
     public class TasksGraph
     {
-        protected System.Collections.Generic.IReadOnlyList<TaskNode> Nodes { get; private set; }
+        protected IReadOnlyList<TaskNode> Nodes { get; private set; }
 
-        public TasksGraph(System.Collections.Generic.IReadOnlyList<TaskNode> nodes)
+        public TasksGraph(IReadOnlyList<TaskNode> nodes)
         {
             Nodes = nodes;
         }
@@ -24,7 +25,7 @@ namespace Core.Utils.TasksGraph
         /// </summary>
         public AggregateException GetAggregateException()
         {
-            var exceptions = new System.Collections.Generic.List<Exception>();
+            var exceptions = new List<Exception>();
             foreach (var node in Nodes)
             {
                 try

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using XLog;
@@ -11,12 +12,12 @@ namespace Core.Utils.TasksGraph
     /// </summary>
     public class TasksGraphBuilder : System.Collections.IEnumerable
     {
-        readonly System.Collections.Generic.List<TaskNode> _nodes;
+        readonly List<TaskNode> _nodes;
         CancellationToken? _cancellationToken;
 
         public TasksGraphBuilder()
         {
-            _nodes = new System.Collections.Generic.List<TaskNode>();
+            _nodes = new List<TaskNode>();
         }
 
         public TaskNodeBuilder Node(string name)
@@ -50,7 +51,7 @@ namespace Core.Utils.TasksGraph
             return this;
         }
 
-        public System.Collections.Generic.List<TaskNode> Build()
+        public List<TaskNode> Build()
         {
             // Only nodes with a non-null identity can be found as parents. Duplicate identities
             // make ToDictionary throw ArgumentException.
